@@ -1,0 +1,101 @@
+using System.Net;
+using System.Text;
+
+namespace RALMETEC.Frame.Utils;
+
+public class HttpHelper
+{
+#region Public methods
+
+    public static string PostRequest(string content, string url, string contentType = "application/json")
+    {
+        try
+        {
+            var ms = new MemoryStream();
+            byte[] b = Encoding.UTF8.GetBytes(content);
+            var httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
+            httpWebRequest.Method = "POST";
+            httpWebRequest.ContentType = contentType;
+            ms.Write(b, 0, b.Length);
+            httpWebRequest.ContentLength = ms.Length;
+            Stream requestStream = httpWebRequest.GetRequestStream();
+            ms.Position = 0;
+            var readerBuffer = new byte[ms.Length];
+            ms.Read(readerBuffer, 0, readerBuffer.Length);
+            requestStream.Write(readerBuffer, 0, readerBuffer.Length);
+            requestStream.Close();
+            string outText = string.Empty;
+            WebResponse response = httpWebRequest.GetResponse();
+            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+            {
+                outText = reader.ReadToEnd();
+            }
+
+            response.Close();
+            return outText;
+        }
+        catch (Exception ex)
+        {
+            throw new Exception(ex.Message);
+        }
+    }
+
+    /// <summary>
+    ///     Post
+    /// </summary>
+    /// <param name="url"></param>
+    /// <param name="dic"></param>
+    /// <returns></returns>
+    public static string HttpPost(string url, Dictionary<string, string> dic)
+    {
+        string outText = "";
+
+        try
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            //request method
+            request.Method = "POST";
+            request.ContentType = "application/x-www-form-urlencoded";
+            //request param
+            var builder = new StringBuilder();
+            int i = 0;
+            foreach (var item in dic)
+            {
+                if (i > 0)
+                {
+                    builder.Append("&");
+                }
+
+                builder.AppendFormat("{0}={1}", item.Key,
+                    item.Value);
+                i++;
+            }
+
+            //get buffer
+            byte[] data = Encoding.UTF8.GetBytes(builder.ToString());
+            LogHelper.Info(url);
+            LogHelper.Info(builder.ToString());
+            request.ContentLength = data.Length;
+            using (Stream stream = request.GetRequestStream())
+            {
+                stream.Write(data, 0, data.Length);
+                stream.Close();
+            }
+
+            using (var reader = new StreamReader(
+                       ((HttpWebResponse)request.GetResponse()).GetResponseStream(),
+                       Encoding.UTF8))
+            {
+                outText = reader.ReadToEnd();
+            }
+        }
+        catch (Exception exception)
+        {
+            LogHelper.Error(exception);
+        }
+
+        return outText;
+    }
+
+#endregion
+}

@@ -1,0 +1,7 @@
+namespace RALMETEC.Frame.Utils;
+
+public class LogInfo
+{
+    public string LogPath;
+    public string LogLevel;
+}
