@@ -1,14 +1,9 @@
 using Atf.MQIII;
-using Ats.BC.Types;
 using Ats.Foundation;
 using Ats.Foundation.Message;
-using Ats.Foundation.Message.LogManager;
-using Ats.Foundation.Message.Serializer;
 using com.adaptiveMQ2.message;
 using com.adaptiveMQ2.utils;
-using RALMETEC.Frame.LocalStorage;
 using log4net;
-using MDT.Tools.Wpf.AutoUpdater.Library;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -212,7 +207,7 @@ namespace RALMETEC.Frame.Utils
                     body.addString(4, parasType);
                     if (paras.Length >= com.adaptiveMQ2.message.Message.MAX_GROUP_FIELD_LENGTH)//超过最大长度则压缩
                     {
-                        byte[] byteGzip = Utils.gzipStr(paras);
+                        byte[] byteGzip = com.adaptiveMQ2.utils.Utils.gzipStr(paras);
                         if (byteGzip.Length >= com.adaptiveMQ2.message.Message.MAX_SEND_LENGTH)//压缩后仍然超过长度则分片
                         {
                             body.addInt(5, 3);
@@ -264,7 +259,7 @@ namespace RALMETEC.Frame.Utils
                         {
                             if (sMsg.MessageBody.haseField(1) != 0)
                             {
-                                jsonStr = Utils.ungzipByte(sMsg.MessageBody.getBlobField());
+                                jsonStr = com.adaptiveMQ2.utils.Utils.ungzipByte(sMsg.MessageBody.getBlobField());
                             }
                         }
                         else

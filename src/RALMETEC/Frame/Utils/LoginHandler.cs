@@ -278,7 +278,7 @@ namespace RALMETEC.Frame.Utils {
                 LogHelper.Warn(msg);
                 MQIIIManager.Instance.Stop();
                 LogHelper.Info("CEDA stoped");
-                Frame.UI.SysWarnGUI sys = new Frame.UI.SysWarnGUI();
+                Frame.UI.MessageBoxGUI sys = new Frame.UI.MessageBoxGUI();
                 sys.tbMsg.Text = msg;
                 if (sys != Application.Current.MainWindow) {
                     try {
@@ -368,6 +368,11 @@ namespace RALMETEC.Frame.Utils {
     }
     public class LoginVerificationHelper
     {
+        public class PasswordStrength
+        {
+            public const int MEDIUM = 0;
+        }
+
         public static int CheckPasswordStrength(string passwordStr)
         {
             var password = passwordStr;

@@ -1,0 +1,68 @@
+using System.Security.Cryptography;
+using System.Text;
+
+namespace RALMETEC.Frame.Utils;
+
+/// <summary>
+///     密码加密：登录时密码以 AES 加密后发送，记住密码时以用户名为密钥保存
+/// </summary>
+public class EncrypterHelper
+{
+    /// <summary>
+    ///     登录用的加密参数：param1 为 AES-CBC 密文，param2 为 32 字节密钥加 16 字节向量，均为 Base64
+    /// </summary>
+    public static Dictionary<string, object> getEncryptDic(string password)
+    {
+        return EncryptDic(password, string.Empty);
+    }
+
+    /// <summary>
+    ///     修改密码用的加密参数：oldparam1、oldparam2、newparam1、newparam2
+    /// </summary>
+    public static Dictionary<string, object> GetEncryptDic(string oldPassword, string newPassword)
+    {
+        var dic = EncryptDic(newPassword, "new");
+        foreach (var item in EncryptDic(oldPassword, "old"))
+        {
+            dic.Add(item.Key, item.Value);
+        }
+
+        return dic;
+    }
+
+    private static Dictionary<string, object> EncryptDic(string password, string prefix)
+    {
+        using var aes = Aes.Create();
+        return new Dictionary<string, object>
+        {
+            { prefix + "param1", Convert.ToBase64String(aes.EncryptCbc(Encoding.UTF8.GetBytes(password), aes.IV)) },
+            { prefix + "param2", Convert.ToBase64String(aes.Key.Concat(aes.IV).ToArray()) }
+        };
+    }
+
+    /// <summary>
+    ///     以 key（用户名）为密钥加密
+    /// </summary>
+    public static string Encrypt(string text, string key)
+    {
+        using var aes = Create(key);
+        return Convert.ToBase64String(aes.EncryptCbc(Encoding.UTF8.GetBytes(text), aes.IV));
+    }
+
+    /// <summary>
+    ///     以 key（用户名）为密钥解密
+    /// </summary>
+    public static string Decrypt(string text, string key)
+    {
+        using var aes = Create(key);
+        return Encoding.UTF8.GetString(aes.DecryptCbc(Convert.FromBase64String(text), aes.IV));
+    }
+
+    private static Aes Create(string key)
+    {
+        var aes = Aes.Create();
+        aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(key));
+        aes.IV = MD5.HashData(Encoding.UTF8.GetBytes(key));
+        return aes;
+    }
+}
