@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using Atf.MQIII;
 using com.adaptiveMQ2.message;
 using Newtonsoft.Json.Linq;
@@ -199,7 +200,10 @@ namespace CedaServer
                 }
                 else
                 {
-                    result["Code"] = Password(p, encrypted, "") != user.Password ? "5007" : "0001";
+                    // 客户端要求校验密码强度时，弱密码答 5011（客户端转到修改密码）
+                    string password = Password(p, encrypted, "");
+                    result["Code"] = password != user.Password ? "5007"
+                        : (string)p["passWordStrengthIsCheck"] == "Y" && !Regex.IsMatch(password, @"^(?=.*\d)(?=.*[A-Za-z])(?=.*[^A-Za-z\d]).{8,}$") ? "5011" : "0001";
                 }
             }
             if ((string)result["Code"] == "0001")

@@ -39,6 +39,7 @@ namespace RALMETEC.Frame.Tests
         public void FailedLoginsDisconnectWithAMessageForTheirCode()
         {
             LoginResult wrong = LoginHandler.Instance.Login("trader1", "wrong", false, fx.Info);
+            Assert.Equal("5007", wrong.Code);
             Assert.False(MQIIIManager.Instance.RequestEnabled("any"));
             LoginResult unknown = LoginHandler.Instance.Login("nobody", "x", false, fx.Info);
             Assert.False(MQIIIManager.Instance.RequestEnabled("any"));
@@ -46,6 +47,17 @@ namespace RALMETEC.Frame.Tests
             Assert.Equal("用户不存在", ConstCode.Instance.getMsg(unknown.Code));
             Assert.DoesNotContain(wrong.Code, ConstCode.Instance.getMsg(wrong.Code));
             Assert.Contains("9999", ConstCode.Instance.getMsg("9999"));
+
+            LocalEnv.ConfInfo.IsCheckPassWordStrength = true;
+            try
+            {
+                Assert.Equal("5011", LoginHandler.Instance.Login("trader3", "abc12345", false, fx.Info).Code);
+                Assert.Equal("0001", LoginHandler.Instance.Login("trader1", "Trader#2026", false, fx.Info).Code);
+            }
+            finally
+            {
+                LocalEnv.ConfInfo.IsCheckPassWordStrength = false;
+            }
         }
 
         [Fact]
