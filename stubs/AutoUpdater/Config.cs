@@ -130,17 +130,11 @@ namespace MDT.Tools.Wpf.AutoUpdater
 
     public class DownloadFileInfo
     {
-        public string DownloadUrl { get; }
         public string FileName { get; }
-        public string LastVer { get; }
-        public int Size { get; }
 
         public DownloadFileInfo(string url, string fileName, string lastVer, int size)
         {
-            DownloadUrl = url;
             FileName = fileName;
-            LastVer = lastVer;
-            Size = size;
         }
     }
 
