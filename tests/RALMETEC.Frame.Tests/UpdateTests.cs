@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Security;
 using System.Xml;
 using MDT.Tools.Wpf.AutoUpdater;
 using RALMETEC.Frame.Update;
@@ -59,6 +61,7 @@ namespace RALMETEC.Frame.Tests
         public void NewerSystemFileIsAnUpdate()
         {
             Assert.Equal((int)Result.Update, fx.Check("1.0.0.0", "sys.dll", "BOND"));
+            Assert.False(ServicePointManager.ServerCertificateValidationCallback(null, null, null, SslPolicyErrors.RemoteCertificateChainErrors));
         }
 
         [Fact]

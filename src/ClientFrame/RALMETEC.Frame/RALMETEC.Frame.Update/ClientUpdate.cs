@@ -25,7 +25,7 @@ namespace RALMETEC.Frame.Update
 
         private ClientUpdate()
         {
-            ServicePointManager.ServerCertificateValidationCallback = (a, b, e, k) => { return true; };//必须，否则https报关系错误
+            ServicePointManager.ServerCertificateValidationCallback = (a, b, e, k) => { return k == SslPolicyErrors.None; };//只接受校验通过的https证书
             config = Config.LoadConfig(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConstFile.FILENAME));
             fileConfig = FileDetail.LoadConfig(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Consts.FILENAME));
         }
