@@ -32,6 +32,7 @@ namespace CedaServer
         private readonly Dictionary<string, User> users = new Dictionary<string, User>();
         private readonly List<Session> sessions = new List<Session>();
         private readonly Dictionary<string, Message> latest = new Dictionary<string, Message>();
+        private readonly RSA loginKey = RSA.Create();
 
         /// <param name="port">0 取一个空闲端口</param>
         /// <param name="usersFile">每行：用户名 密码 显示名 产品权限，# 开头为注释</param>
@@ -46,6 +47,7 @@ namespace CedaServer
                 }
             }
             listener = new TcpListener(IPAddress.Loopback, port);
+            loginKey.ImportFromPem(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "login.key")));
         }
 
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -238,15 +240,15 @@ namespace CedaServer
 
         /// <summary>
         /// 取出密码：prefix 为 ""（登录）、"old" 或 "new"（修改密码）。
-        /// 加密时 {prefix}param1 为 AES-CBC 密文，{prefix}param2 为 32 字节密钥加 16 字节向量，均为 Base64（EncrypterHelper 的方案）
+        /// 加密时 {prefix}param1 为 AES-CBC 密文，{prefix}param2 为以 login.key 的公钥（RSA-OAEP-SHA256）加密的 32 字节密钥加 16 字节向量，均为 Base64（EncrypterHelper 的方案）
         /// </summary>
-        private static string Password(JObject p, bool encrypted, string prefix)
+        private string Password(JObject p, bool encrypted, string prefix)
         {
             if (!encrypted)
             {
                 return (string)p[prefix == "" ? "password" : prefix + "Password"];
             }
-            byte[] keyIv = Convert.FromBase64String((string)p[prefix + "param2"]);
+            byte[] keyIv = loginKey.Decrypt(Convert.FromBase64String((string)p[prefix + "param2"]), RSAEncryptionPadding.OaepSHA256);
             using (var aes = Aes.Create())
             {
                 aes.Key = keyIv[..32];

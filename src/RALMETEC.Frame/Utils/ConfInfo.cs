@@ -93,4 +93,9 @@ public class ConfInfo
     ///     默认业务台
     /// </summary>
     public string BusinessDesk;
+
+    /// <summary>
+    ///     登录服务器的 RSA 公钥（SubjectPublicKeyInfo，Base64），加密登录口令的密钥用
+    /// </summary>
+    public string LoginPublicKey;
 }

@@ -9,7 +9,7 @@ namespace RALMETEC.Frame.Utils;
 public class EncrypterHelper
 {
     /// <summary>
-    ///     登录用的加密参数：param1 为 AES-CBC 密文，param2 为 32 字节密钥加 16 字节向量，均为 Base64
+    ///     登录用的加密参数：param1 为 AES-CBC 密文，param2 为以服务器公钥（LoginPublicKey，RSA-OAEP-SHA256）加密的 32 字节密钥加 16 字节向量，均为 Base64
     /// </summary>
     public static Dictionary<string, object> getEncryptDic(string password)
     {
@@ -33,10 +33,12 @@ public class EncrypterHelper
     private static Dictionary<string, object> EncryptDic(string password, string prefix)
     {
         using var aes = Aes.Create();
+        using var rsa = RSA.Create();
+        rsa.ImportSubjectPublicKeyInfo(Convert.FromBase64String(LocalEnv.ConfInfo.LoginPublicKey), out _);
         return new Dictionary<string, object>
         {
             { prefix + "param1", Convert.ToBase64String(aes.EncryptCbc(Encoding.UTF8.GetBytes(password), aes.IV)) },
-            { prefix + "param2", Convert.ToBase64String(aes.Key.Concat(aes.IV).ToArray()) }
+            { prefix + "param2", Convert.ToBase64String(rsa.Encrypt(aes.Key.Concat(aes.IV).ToArray(), RSAEncryptionPadding.OaepSHA256)) }
         };
     }
 

@@ -81,6 +81,7 @@ public class LocalEnv
             "true".Equals(ConfigurationManager.AppSettings["PassWordStrengthIsCheck"],
                 StringComparison.OrdinalIgnoreCase);
         ConfInfo.BusinessDesk = ConfigurationManager.AppSettings["BusinessDesk"];
+        ConfInfo.LoginPublicKey = ConfigurationManager.AppSettings["LoginPublicKey"];
         if (!string.IsNullOrWhiteSpace(ConfigurationManager.AppSettings["CloneOrderCount"]))
         {
             ConfInfo.CloneOrderCount = Convert.ToInt32(ConfigurationManager.AppSettings["CloneOrderCount"]);
