@@ -14,7 +14,8 @@ namespace RALMETEC.Frame.Tests
             string saved = EncrypterHelper.Encrypt("{\"param1\":\"x\"}", "trader1");
             Assert.NotEqual("{\"param1\":\"x\"}", saved);
             Assert.Equal("{\"param1\":\"x\"}", EncrypterHelper.Decrypt(saved, "trader1"));
-            Assert.ThrowsAny<Exception>(() => Assert.Equal("{\"param1\":\"x\"}", EncrypterHelper.Decrypt(saved, "trader2")));
+            Assert.NotEqual(saved, EncrypterHelper.Encrypt("{\"param1\":\"x\"}", "trader1"));
+            Assert.Null(EncrypterHelper.Decrypt(saved, "trader2"));
         }
 
         [Theory]

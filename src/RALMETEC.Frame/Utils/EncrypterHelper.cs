@@ -1,10 +1,11 @@
 using System.Security.Cryptography;
 using System.Text;
+using Microsoft.AspNetCore.DataProtection;
 
 namespace RALMETEC.Frame.Utils;
 
 /// <summary>
-///     密码加密：登录时密码以 AES 加密后发送，记住密码时以用户名为密钥保存
+///     密码加密：登录时密码以 AES 加密后发送，记住密码时以本机当前用户的数据保护密钥保存
 /// </summary>
 public class EncrypterHelper
 {
@@ -43,28 +44,25 @@ public class EncrypterHelper
     }
 
     /// <summary>
-    ///     以 key（用户名）为密钥加密
+    ///     以本机当前用户的数据保护密钥加密，key（用户名）为用途
     /// </summary>
     public static string Encrypt(string text, string key)
     {
-        using var aes = Create(key);
-        return Convert.ToBase64String(aes.EncryptCbc(Encoding.UTF8.GetBytes(text), aes.IV));
+        return DataProtectionProvider.Create("RALMETEC.Frame").CreateProtector(key).Protect(text);
     }
 
     /// <summary>
-    ///     以 key（用户名）为密钥解密
+    ///     以本机当前用户的数据保护密钥解密，key（用户名）为用途；别的用户或别的机器加密的解不开，返回 null
     /// </summary>
     public static string Decrypt(string text, string key)
     {
-        using var aes = Create(key);
-        return Encoding.UTF8.GetString(aes.DecryptCbc(Convert.FromBase64String(text), aes.IV));
-    }
-
-    private static Aes Create(string key)
-    {
-        var aes = Aes.Create();
-        aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(key));
-        aes.IV = MD5.HashData(Encoding.UTF8.GetBytes(key));
-        return aes;
+        try
+        {
+            return DataProtectionProvider.Create("RALMETEC.Frame").CreateProtector(key).Unprotect(text);
+        }
+        catch (CryptographicException)
+        {
+            return null;
+        }
     }
 }

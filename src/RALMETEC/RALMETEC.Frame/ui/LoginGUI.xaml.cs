@@ -142,10 +142,10 @@ namespace RALMETEC.Frame.UI
 
             }
 
-            //密码
-            if (!string.IsNullOrWhiteSpace(pwd) && !string.IsNullOrWhiteSpace(userName))
+            //密码（别的用户或别的机器记住的密码解不开，不填充）
+            memoryPwd = string.IsNullOrWhiteSpace(pwd) || string.IsNullOrWhiteSpace(userName) ? null : EncrypterHelper.Decrypt(pwd, userName);
+            if (memoryPwd != null)
             {
-                memoryPwd = EncrypterHelper.Decrypt(pwd, userName);
                 int num = 0;
                 string numStr = string.Empty;
                 if (int.TryParse(memoryPwdNum, out num))
