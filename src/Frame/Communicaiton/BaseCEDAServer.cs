@@ -70,7 +70,7 @@ namespace RALMETEC.Frame.Utils
                             isRegistered = true;
                         }
                     }
-                    if (!isRegistered)
+                    if (!isRegistered && handler != null)
                     {
                         al.Add(handler);
                         handler.MQMessage += handler_MQMessage;
@@ -132,7 +132,7 @@ namespace RALMETEC.Frame.Utils
                         isRegistered = true;
                     }
                 }
-                if (!isRegistered)
+                if (!isRegistered && handler != null)
                 {
                     al.Add(handler);
                     handler.MQMessage += handler_MQMessage;
