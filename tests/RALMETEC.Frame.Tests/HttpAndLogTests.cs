@@ -10,8 +10,8 @@ namespace RALMETEC.Frame.Tests
         {
             using var http = new LocalHttp();
             Assert.Equal("application/json|{\"a\":\"中\"}", HttpHelper.PostRequest("{\"a\":\"中\"}", http.Url + "echo"));
-            Assert.Equal("application/x-www-form-urlencoded|a=1&b=x",
-                HttpHelper.HttpPost(http.Url + "echo", new Dictionary<string, string> { { "a", "1" }, { "b", "x" } }));
+            Assert.Equal("application/x-www-form-urlencoded|a=1&b=x%26y%3D1%2B2+%E4%B8%AD",
+                HttpHelper.HttpPost(http.Url + "echo", new Dictionary<string, string> { { "a", "1" }, { "b", "x&y=1+2 中" } }));
         }
 
         [Fact]

@@ -18,14 +18,14 @@ public class HttpHelper
             httpWebRequest.ContentType = contentType;
             ms.Write(b, 0, b.Length);
             httpWebRequest.ContentLength = ms.Length;
-            Stream requestStream = httpWebRequest.GetRequestStream();
+            using Stream requestStream = httpWebRequest.GetRequestStream();
             ms.Position = 0;
             var readerBuffer = new byte[ms.Length];
             ms.Read(readerBuffer, 0, readerBuffer.Length);
             requestStream.Write(readerBuffer, 0, readerBuffer.Length);
             requestStream.Close();
             string outText = string.Empty;
-            WebResponse response = httpWebRequest.GetResponse();
+            using WebResponse response = httpWebRequest.GetResponse();
             using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
             {
                 outText = reader.ReadToEnd();
@@ -66,8 +66,8 @@ public class HttpHelper
                     builder.Append("&");
                 }
 
-                builder.AppendFormat("{0}={1}", item.Key,
-                    item.Value);
+                builder.AppendFormat("{0}={1}", WebUtility.UrlEncode(item.Key),
+                    WebUtility.UrlEncode(item.Value));
                 i++;
             }
 
