@@ -101,7 +101,7 @@ namespace RALMETEC.Frame.Utils {
                 using (Microsoft.Win32.RegistryKey ndpKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\")) {
                     foreach (string versionKeyName in ndpKey.GetSubKeyNames()) {
                         if (versionKeyName.StartsWith("v")) {
-                            Microsoft.Win32.RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName);
+                            using Microsoft.Win32.RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName);
                             string version = (string)versionKey.GetValue("Version", "");
                             string sp = versionKey.GetValue("SP", "").ToString();
                             string install = versionKey.GetValue("Install", "").ToString();
@@ -125,10 +125,28 @@ namespace RALMETEC.Frame.Utils {
                 try {
                     using (Microsoft.Win32.RegistryKey ndpKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full\")) {
                         int releaseKey = (int)ndpKey.GetValue("Release");
-                        if (releaseKey == 378389)
-                            info.Append("v4.5  ; ");
-                        if (releaseKey == 378758)
+                        if (releaseKey >= 533320)
+                            info.Append("v4.8.1 ; ");
+                        else if (releaseKey >= 528040)
+                            info.Append("v4.8 ; ");
+                        else if (releaseKey >= 461808)
+                            info.Append("v4.7.2 ; ");
+                        else if (releaseKey >= 461308)
+                            info.Append("v4.7.1 ; ");
+                        else if (releaseKey >= 460798)
+                            info.Append("v4.7 ; ");
+                        else if (releaseKey >= 394802)
+                            info.Append("v4.6.2 ; ");
+                        else if (releaseKey >= 394254)
+                            info.Append("v4.6.1 ; ");
+                        else if (releaseKey >= 393295)
+                            info.Append("v4.6 ; ");
+                        else if (releaseKey >= 379893)
+                            info.Append("v4.5.2 ; ");
+                        else if (releaseKey >= 378675)
                             info.Append("v4.5.1 ; ");
+                        else if (releaseKey >= 378389)
+                            info.Append("v4.5  ; ");
                     }
                 } catch (Exception) {
                 }
