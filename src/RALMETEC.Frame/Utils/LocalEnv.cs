@@ -87,7 +87,7 @@ public class LocalEnv
             ConfInfo.CloneOrderCount = Convert.ToInt32(ConfigurationManager.AppSettings["CloneOrderCount"]);
         }
 
-        ConfInfo.BrokerNameFlag = ConfigurationManager.AppSettings["BrokerNameFlag"];
+        ConfInfo.BrokerNameFlag = GetAppSettingValue<string>("BrokerNameFlag", ConfInfo.BrokerNameFlag);
         if (int.TryParse(ConfigurationManager.AppSettings["QQStartSleep"], out intVal))
         {
             ConfInfo.QQStartSleep = intVal;

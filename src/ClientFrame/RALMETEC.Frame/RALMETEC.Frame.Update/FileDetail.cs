@@ -104,7 +104,7 @@ namespace RALMETEC.Frame.Update
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(FileDetail));
-                StreamReader reader = new StreamReader(file);
+                using StreamReader reader = new StreamReader(file);
                 config = serializer.Deserialize(reader) as FileDetail;
                 reader.Close();
             }
@@ -122,7 +122,7 @@ namespace RALMETEC.Frame.Update
         public void SaveConfig(String file)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(FileDetail));
-            StreamWriter write = new StreamWriter(file);
+            using StreamWriter write = new StreamWriter(file);
             serializer.Serialize(write, this);
             write.Close();
         }

@@ -17,7 +17,7 @@ namespace RALMETEC.Frame.Utils {
 
         public bool isLoginSuccess = false;
 
-        private Dictionary<String, Object> msgCache = new Dictionary<string, object>();
+        private IDictionary<String, Object> msgCache = new System.Collections.Concurrent.ConcurrentDictionary<string, object>();
 
         private ClientInfo info;
 
@@ -110,6 +110,8 @@ namespace RALMETEC.Frame.Utils {
 
             LoginResult result = null;
             try {
+                //丢弃上次超时后才到的结果
+                msgCache.Remove("login");
                 //启动消息服务端
                 MQIIIManager.Instance.StartDefaultServer(info,this);
                 int sum = 0;
@@ -225,6 +227,8 @@ namespace RALMETEC.Frame.Utils {
             LoginResult result = null;
             try
             {
+                //丢弃上次超时后才到的结果
+                msgCache.Remove("updatePassword");
                 //启动消息服务端
                 MQIIIManager.Instance.StartDefaultServer(info, this);
                 int sum = 0;

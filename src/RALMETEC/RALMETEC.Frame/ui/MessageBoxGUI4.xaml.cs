@@ -87,6 +87,11 @@ namespace RALMETEC.Frame.UI
                     //光标设置到text最后
                     tbCopyCount.SelectionStart = tbCopyCount.Text.Length;
                 }
+                else
+                {
+                    //不是整数（粘贴的文字或超出范围）时恢复为当前次数
+                    tbCopyCount.Text = CloneCount.ToString();
+                }
             }
         }
 
