@@ -67,7 +67,6 @@ namespace RALMETEC.Frame.Utils {
             {
                 parameterDic.Add("password", password);
             }
-            MsgHelper.Serializer(parameterDic);
             loginDic.Add("parameter", parameterDic);
 
 
@@ -92,18 +91,17 @@ namespace RALMETEC.Frame.Utils {
             lMsg.MessageBody.addString(3, loginMsg);
 
             info = new ClientInfo();
-            ServerInfo SD = serverInf;
 
-            info.setAddress(SD.Host, int.Parse(SD.Port));
+            info.setAddress(serverInf.Host, int.Parse(serverInf.Port));
             info.setUser(username, "******");
             info.Protocol = 3;
-            if (SD.Protocal == "TCP" || SD.Protocal == "PROTOCOL_TCP") {
+            if (serverInf.Protocal == "TCP" || serverInf.Protocal == "PROTOCOL_TCP") {
                 info.Protocol = 1;
-            } else if (SD.Protocal == "TCPS" || SD.Protocal == "PROTOCOL_TCPS") {
+            } else if (serverInf.Protocal == "TCPS" || serverInf.Protocal == "PROTOCOL_TCPS") {
                 info.Protocol = 2;
-            } else if (SD.Protocal == "HTTP" || SD.Protocal == "PROTOCOL_HTTP") {
+            } else if (serverInf.Protocal == "HTTP" || serverInf.Protocal == "PROTOCOL_HTTP") {
                 info.Protocol = 3;
-            } else if (SD.Protocal == "HTTPS" || SD.Protocal == "PROTOCOL_HTTPS") {
+            } else if (serverInf.Protocal == "HTTPS" || serverInf.Protocal == "PROTOCOL_HTTPS") {
                 info.Protocol = 4;
             }
             info.LoginMessage = lMsg;
@@ -159,8 +157,7 @@ namespace RALMETEC.Frame.Utils {
             loginDic.Add("method", "updatePassword");
             Dictionary<String, Object> parameterDic = new Dictionary<String, Object>();
             parameterDic.Add("userName", username);
-            Dictionary<string, object> encryptDic = null;
-            encryptDic = EncrypterHelper.GetEncryptDic(oldPassword, newPassword);
+            Dictionary<string, object> encryptDic = EncrypterHelper.GetEncryptDic(oldPassword, newPassword);
             if (encryptDic != null && encryptDic.Count == 4)
             {
                 loginDic.Add("isEncrypt", "Y");
@@ -178,7 +175,6 @@ namespace RALMETEC.Frame.Utils {
                 parameterDic.Add("oldPassword", oldPassword);
                 parameterDic.Add("newPassword", newPassword);
             }
-            MsgHelper.Serializer(parameterDic);
             loginDic.Add("parameter", parameterDic);
             string netFramework = string.Format("FrameWork版本号:{0}", Environment.Version);
             string os = string.Format(",操作系统版本号:{0},{1}", MachineHelper.GetOperatingSystem(), MachineHelper.GetSystemType());
@@ -201,24 +197,23 @@ namespace RALMETEC.Frame.Utils {
             lMsg.MessageBody.addString(3, loginMsg);
 
             info = new ClientInfo();
-            ServerInfo SD = serverInf;
 
-            info.setAddress(SD.Host, int.Parse(SD.Port));
+            info.setAddress(serverInf.Host, int.Parse(serverInf.Port));
             info.setUser(username, "******");
             info.Protocol = 3;
-            if (SD.Protocal == "TCP" || SD.Protocal == "PROTOCOL_TCP")
+            if (serverInf.Protocal == "TCP" || serverInf.Protocal == "PROTOCOL_TCP")
             {
                 info.Protocol = 1;
             }
-            else if (SD.Protocal == "TCPS" || SD.Protocal == "PROTOCOL_TCPS")
+            else if (serverInf.Protocal == "TCPS" || serverInf.Protocal == "PROTOCOL_TCPS")
             {
                 info.Protocol = 2;
             }
-            else if (SD.Protocal == "HTTP" || SD.Protocal == "PROTOCOL_HTTP")
+            else if (serverInf.Protocal == "HTTP" || serverInf.Protocal == "PROTOCOL_HTTP")
             {
                 info.Protocol = 3;
             }
-            else if (SD.Protocal == "HTTPS" || SD.Protocal == "PROTOCOL_HTTPS")
+            else if (serverInf.Protocal == "HTTPS" || serverInf.Protocal == "PROTOCOL_HTTPS")
             {
                 info.Protocol = 4;
             }
@@ -266,7 +261,6 @@ namespace RALMETEC.Frame.Utils {
             { "userName",username},
             { "password", password}
         };
-            MsgHelper.Serializer(logininfo);
             return MsgHelper.Serializer(logininfo);
         }
 
@@ -312,11 +306,11 @@ namespace RALMETEC.Frame.Utils {
                     String content = msg.MessageBody.getString(3);
                     LogHelper.Info("LoginHandler onMessage, topic:{0}, msg:{1}", topic, content);
                     LoginResult result = MsgHelper.Deserialize<LoginResult>(content);
-                    if ("logout".Equals(result.type) || "logout".Equals(result.type)) {
+                    if ("logout".Equals(result.type)) {
                         if (LocalEnv.UserInfo.SessionID.Equals(result.sid)) {//强制退出
                             Logout2("账号已在其他地方登录，请重新登录！");
                         }
-                    }else if ("updatePassword".Equals(result.type) || "updatePassword".Equals(result.type))
+                    }else if ("updatePassword".Equals(result.type))
                     {
                         msgCache["updatePassword"] = result;
                     }
@@ -377,9 +371,8 @@ namespace RALMETEC.Frame.Utils {
             public const int MEDIUM = 0;
         }
 
-        public static int CheckPasswordStrength(string passwordStr)
+        public static int CheckPasswordStrength(string password)
         {
-            var password = passwordStr;
             if (string.IsNullOrWhiteSpace(password))
             {
                 return 1;
@@ -421,7 +414,7 @@ namespace RALMETEC.Frame.Utils {
                     return 2;
                 }
             }
-            return 0;
+            return PasswordStrength.MEDIUM;
         }
     }
 }
