@@ -63,7 +63,7 @@ namespace RALMETEC.Frame.Update
                         {
                             MessageBoxOkCancel wdmsg = new MessageBoxOkCancel();
                             wdmsg.Owner = Application.Current.MainWindow;
-                            if (checkResult == 3)
+                            if (checkResult == (int)Result.Force)
                             {
                                 wdmsg.ForceChange();
                             }
@@ -154,7 +154,7 @@ namespace RALMETEC.Frame.Update
                             if (vc < mv)
                             {
                                 LogHelper.Debug(string.Format("local version:{0}", vc));
-                                return checkResult = (int)Result.Force;
+                                return (int)Result.Force;
                             }
                         }
                         catch (Exception ex)
@@ -280,13 +280,13 @@ namespace RALMETEC.Frame.Update
         /// <summary>
         /// 检查文件部门权限
         /// </summary>
-        /// <param name="listRemotFile"></param>
+        /// <param name="listRemoteFile"></param>
         /// <returns></returns>
-        private bool CheckFilePermission(Dictionary<string, RemoteFile> listRemotFile, List<DownloadFileInfo> downloadList, string loginType)
+        private bool CheckFilePermission(Dictionary<string, RemoteFile> listRemoteFile, List<DownloadFileInfo> downloadList, string loginType)
         {
             bool bResult = false;
             //远程文件添加到配置里
-            foreach (var item in listRemotFile.Values)
+            foreach (var item in listRemoteFile.Values)
             {
                 downloadList.Add(new DownloadFileInfo(item.Url, item.Path, item.LastVer, item.Size));
                 LocalFile localFile = new LocalFile(item.Path, item.LastVer, item.Size, item.MD5);
@@ -314,7 +314,7 @@ namespace RALMETEC.Frame.Update
                         if (!string.IsNullOrEmpty(fileType))
                         {
                             //公共文件直接下载
-                            if (fileType.ToUpper() == "System".ToUpper())
+                            if (fileType.ToUpper() == "SYSTEM")
                             {
                                 bResult = true;
                                 break;
@@ -348,8 +348,7 @@ namespace RALMETEC.Frame.Update
         {
             XmlDocument doc = new XmlDocument();
             doc.Load(xml);
-            RemoteConfig remoteConfig = new RemoteConfig(doc);
-            return remoteConfig;
+            return new RemoteConfig(doc);
         }
 
 
@@ -362,8 +361,7 @@ namespace RALMETEC.Frame.Update
         {
             XmlDocument doc = new XmlDocument();
             doc.Load(url);
-            FileDetail remoteConfig = new FileDetail(doc);
-            return remoteConfig;
+            return new FileDetail(doc);
         }
 
     }
