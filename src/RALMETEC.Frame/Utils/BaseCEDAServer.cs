@@ -103,17 +103,17 @@ namespace RALMETEC.Frame.Utils
                     if (handler != null)
                     {
                         handler.UnsubscribeTopics(topics);
-                        foreach (string isTopic in topics)
+                        foreach (string topic in topics)
                         {
-                            LogHelper.Info(string.Format("UnSubScribe:{0},{1}", svrId, isTopic));
+                            LogHelper.Info(string.Format("UnSubScribe:{0},{1}", svrId, topic));
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    foreach (string isTopic in topics)
+                    foreach (string topic in topics)
                     {
-                        LogHelper.Debug(ex.ToString() + "调用接口报错：" + string.Format("UnSubScribe:{0},{1}", svrId, isTopic));
+                        LogHelper.Debug(ex.ToString() + "调用接口报错：" + string.Format("UnSubScribe:{0},{1}", svrId, topic));
                     }
                 }
             }
@@ -140,9 +140,9 @@ namespace RALMETEC.Frame.Utils
                 if (handler != null)
                 {
                     handler.subscribe(topics, svrId, signalID);
-                    foreach (string isTopic in topics)
+                    foreach (string topic in topics)
                     {
-                        LogHelper.Info(string.Format("SubScribe:{0},{1}", svrId, isTopic));
+                        LogHelper.Info(string.Format("SubScribe:{0},{1}", svrId, topic));
                     }
                 }
             }
