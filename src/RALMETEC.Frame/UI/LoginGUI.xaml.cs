@@ -44,13 +44,7 @@ namespace RALMETEC.Frame.UI
 
         private void Window1_Loaded(object sender, RoutedEventArgs e)
         {
-            try
-            {
-            }
-            finally
-            {
-                this.Hide();
-            }
+            this.Hide();
         }
 
         private void pbPwd_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
@@ -189,14 +183,14 @@ namespace RALMETEC.Frame.UI
         //将用户名密码写入ini文件，只有当登录成功，勾选记住我才会写入文件
         private void WriteHistory()
         {
-            this.Dispatcher.Invoke((Action)delegate
+            this.Dispatcher.Invoke(delegate
             {
                 if (cbRemember.IsChecked.HasValue)
                 {
                     //选中记住密码
                     if (cbRemember.IsChecked.Value)
                     {
-                        string pwdTmp = this.pbPwd.Password;
+                        string pwdTmp;
                         //判断是输入的密码还是自动读取的密码
                         if (!isMemory)
                         {
@@ -350,7 +344,7 @@ namespace RALMETEC.Frame.UI
                     LocalEnv.ServerInfo.Add_ServerTicks = dt.Ticks - DateTime.Now.Ticks;
 
                     //初始化User窗口
-                    this.Dispatcher.Invoke((Action)delegate {
+                    this.Dispatcher.Invoke(delegate {
                         SetProcess(60);
                         window1 = new Window1();
                         window1.Loaded += Window1_Loaded;
@@ -400,7 +394,7 @@ namespace RALMETEC.Frame.UI
                             LocalEnv.ServerInfo.Add_ServerTicks = dt.Ticks - DateTime.Now.Ticks;
 
                             //初始化User窗口
-                            this.Dispatcher.Invoke((Action)delegate {
+                            this.Dispatcher.Invoke(delegate {
                                 SetProcess(60);
                                 window1 = new Window1();
                                 window1.Loaded += Window1_Loaded;
