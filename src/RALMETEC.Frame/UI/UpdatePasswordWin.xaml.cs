@@ -137,9 +137,9 @@ namespace RALMETEC.Frame.UI
             string msg;
 
             // 登录校验
-            bool _isSuccess = this.UpdatePassword(this.pb_oldPwd.Password.Trim(), this.pb_newPwd.Password.Trim(), out msg);
+            bool isSuccess = this.UpdatePassword(this.pb_oldPwd.Password.Trim(), this.pb_newPwd.Password.Trim(), out msg);
 
-            if (_isSuccess)
+            if (isSuccess)
             {
                 this.Hide();
                 LoginGUI lg = new LoginGUI();
@@ -159,7 +159,7 @@ namespace RALMETEC.Frame.UI
         /// </summary>
         private bool UpdatePassword(string oldPassword, string newPassword, out string message)
         {
-            bool _Wtrue = false;
+            bool isSuccess = false;
             message = "";
             LoginResult loginResult = LoginHandler.Instance.UpdatePassword(this._userName, oldPassword, newPassword, LocalEnv.ServerInfo);
 
@@ -168,7 +168,7 @@ namespace RALMETEC.Frame.UI
             {
                 if ("0000".Equals(loginResult.Code ?? "", StringComparison.OrdinalIgnoreCase))
                 {
-                    _Wtrue = true;
+                    isSuccess = true;
                 }
                 else if ("5006".Equals(loginResult.Code ?? "", StringComparison.OrdinalIgnoreCase))
                 {
@@ -199,7 +199,7 @@ namespace RALMETEC.Frame.UI
             {
                 message = "无法连接到服务器";
             }
-            return _Wtrue;
+            return isSuccess;
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
