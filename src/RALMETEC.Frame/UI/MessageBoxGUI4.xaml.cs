@@ -53,7 +53,7 @@ namespace RALMETEC.Frame.UI
         private void btnConfirm_Click(object sender, RoutedEventArgs e)
         {
             //判断数量是否不为空
-            if (!string.IsNullOrWhiteSpace(this.tbCopyCount.Text.ToString()))
+            if (!string.IsNullOrWhiteSpace(this.tbCopyCount.Text))
             {
                 this.Close();
                 CloneCountEvent?.Invoke(CloneCount);
@@ -69,10 +69,10 @@ namespace RALMETEC.Frame.UI
         private void tbCopyCount_TextChanged(object sender, TextChangedEventArgs e)
         {
             int value;
-            if (!string.IsNullOrEmpty(tbCopyCount.Text.ToString()))
+            if (!string.IsNullOrEmpty(tbCopyCount.Text))
             {
                 //是整数的时候
-                if (int.TryParse(tbCopyCount.Text.ToString(), out value))
+                if (int.TryParse(tbCopyCount.Text, out value))
                 {
                     if (value > LocalEnv.ConfInfo.CloneOrderCount)
                     {
