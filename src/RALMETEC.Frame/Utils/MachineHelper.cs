@@ -41,7 +41,7 @@ namespace RALMETEC.Frame.Utils {
                 ManagementClass mc = new ManagementClass("Win32_ComputerSystem");
                 foreach (ManagementObject mo in mc.GetInstances()) {
                     strTotalPhysicalMemory = mo["TotalPhysicalMemory"].ToString();
-                    strTotalPhysicalMemory = (decimal.Parse(strTotalPhysicalMemory) / (decimal)(1000.0) / (decimal)(1000.0) / (decimal)(1000.0)).ToString("N0");
+                    strTotalPhysicalMemory = (decimal.Parse(strTotalPhysicalMemory) / 1000m / 1000m / 1000m).ToString("N0");
                 }
                 return strTotalPhysicalMemory;
             } catch {
@@ -70,8 +70,8 @@ namespace RALMETEC.Frame.Utils {
         /// 获取浏览器信息
         /// </summary> 
         public static string GetBrowser() {
-            Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Internet Explorer");
-            return Key == null ? "" : Key.GetValue("svcVersion")?.ToString() ?? "";
+            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Internet Explorer");
+            return key == null ? "" : key.GetValue("svcVersion")?.ToString() ?? "";
         }
         /// <summary>
         /// 获取http版本
@@ -207,7 +207,7 @@ namespace RALMETEC.Frame.Utils {
                 IPAddress[] addressList = Dns.GetHostEntry(HostName).AddressList;
                 for (int index = 0; index < addressList.Length; index++) {
                     var item = addressList[index];
-                    if (item.AddressFamily.ToString() == ProtocolFamily.InterNetwork.ToString()) {
+                    if (item.AddressFamily == AddressFamily.InterNetwork) {
                         ret = item.ToString();
                         break;
                     }
@@ -244,8 +244,7 @@ namespace RALMETEC.Frame.Utils {
             List<String> ret = new List<string>();
             try {
 
-                ManagementClass mc;
-                mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
+                ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
 
                 foreach (ManagementObject mo in mc.GetInstances()) {
                     if (mo["IPEnabled"].ToString() == "True")
