@@ -8,7 +8,7 @@ namespace RALMETEC.Frame.Utils {
         /// <param name="dec"></param>
         /// <returns></returns>
         public  static int decimalCount( decimal dec) {
-            string str = dec.ToString(System.Globalization.CultureInfo.InvariantCulture)??"";
+            string str = dec.ToString(System.Globalization.CultureInfo.InvariantCulture);
             if (str.IndexOf('.') >= 0) {
                 return str.Length - str.IndexOf('.') - 1;
             } else {
@@ -25,7 +25,7 @@ namespace RALMETEC.Frame.Utils {
             if (decimalCount(price) < 2) {
                 return price.ToString("N2");
             }
-            return price.ToString()??"";
+            return price.ToString();
         }
     }
 }
