@@ -10,7 +10,7 @@ namespace RALMETEC.Frame.Utils
     public class LoggerFactory
     {
         private static object lockObject = new object();
-        private static LoggerFactory _Hander = null;
+        private static LoggerFactory _instance = null;
 
         /// <summary>
         ///     一个LoggerFactory的实例对象
@@ -18,15 +18,15 @@ namespace RALMETEC.Frame.Utils
         /// <returns></returns>
         public static LoggerFactory Instance()
         {
-            if (_Hander == null)
+            if (_instance == null)
             {
                 lock (lockObject)
                 {
-                    _Hander ??= new LoggerFactory();
+                    _instance ??= new LoggerFactory();
                 }
             }
 
-            return _Hander;
+            return _instance;
         }
 
         private LoggerFactory()
