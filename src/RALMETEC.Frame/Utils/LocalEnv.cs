@@ -137,11 +137,11 @@ public class LocalEnv
             ConfInfo.ServerInfos.Add(serverInfo);
         }
 
-        var FileServerUrlSection = ConfigurationManager.GetSection("FileServerUrl") as System.Collections.Specialized.NameValueCollection;
-        if (FileServerUrlSection != null)
+        var fileServerUrlSection = ConfigurationManager.GetSection("FileServerUrl") as System.Collections.Specialized.NameValueCollection;
+        if (fileServerUrlSection != null)
         {
-            FileUrl = FileServerUrlSection["UrlName"];
-            DownLoadUrl = FileServerUrlSection["UrlDownLoad"];
+            FileUrl = fileServerUrlSection["UrlName"];
+            DownLoadUrl = fileServerUrlSection["UrlDownLoad"];
         }
     }
 
