@@ -11,18 +11,13 @@ public class HttpHelper
     {
         try
         {
-            var ms = new MemoryStream();
             byte[] b = Encoding.UTF8.GetBytes(content);
             var httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
             httpWebRequest.Method = "POST";
             httpWebRequest.ContentType = contentType;
-            ms.Write(b, 0, b.Length);
-            httpWebRequest.ContentLength = ms.Length;
+            httpWebRequest.ContentLength = b.Length;
             using Stream requestStream = httpWebRequest.GetRequestStream();
-            ms.Position = 0;
-            var readerBuffer = new byte[ms.Length];
-            ms.Read(readerBuffer, 0, readerBuffer.Length);
-            requestStream.Write(readerBuffer, 0, readerBuffer.Length);
+            requestStream.Write(b, 0, b.Length);
             requestStream.Close();
             string outText = string.Empty;
             using WebResponse response = httpWebRequest.GetResponse();
